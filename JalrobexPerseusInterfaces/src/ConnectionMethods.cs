@@ -1,0 +1,8 @@
+namespace Jalrobex
+{
+    public enum ConnectionMethods
+    {
+        Serial,
+        Ethernet
+    }
+}
