@@ -76,6 +76,7 @@ namespace Jalrobex.PerseusG3
                     if (value)
                     {
                         this.Perseus.ConnectClient(this.clientId);
+                        this.PerseusController.SayHello();
                     }
                     else
                     {

@@ -91,19 +91,7 @@ namespace Jalrobex.PerseusG3
         /// <returns>ICommunicationChannel</returns>
         private ICommunicationChannel CreateCommunicationChannel(string connectionString)
         {
-            if (string.IsNullOrEmpty(connectionString))
-            {
-                throw new ArgumentNullException("connectionString");
-            }
-
-            var endpoint = PerseusDeviceEndpoint.FromConnectionString(connectionString);
-            // A serial endpoint gets a serial port wrapper. Any other endpoint is treated as TCP.
-            if (endpoint is SerialDeviceEndpoint)
-            {
-                return new SerialCommunicationChannel(endpoint, new PerseusSerialPort());
-            }
-
-            return new TcpCommunicationChannel(endpoint);
+            return CommunicationsChannelFactory.FromConnectionString(connectionString);
         }
 
         /// <summary>

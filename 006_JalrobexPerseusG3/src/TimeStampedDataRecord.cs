@@ -13,7 +13,7 @@ namespace Jalrobex.PerseusG3
         /// </summary>
         public TimeStampedDataRecord()
         {
-            this.ValidAt = SystemClock.Instance.Now;
+            this.ValidAt = SystemClock.Instance.GetCurrentInstant();
         }
 
         /// <summary>

@@ -25,7 +25,7 @@ namespace Jalrobex.PerseusG3
             // The check is strictly greater, so a record exactly as old as the time to live is
             // still fresh. For example, with a 250 ms time to live, a record aged 250 ms is kept
             // and one aged 251 ms is refetched.
-            return SystemClock.Instance.Now - record.ValidAt > timeToLive;
+            return SystemClock.Instance.GetCurrentInstant() - record.ValidAt > timeToLive;
         }
     }
 }
