@@ -365,6 +365,7 @@ namespace PerseusFirmwareTool
             this.comboBoxMode.Name = "comboBoxMode";
             this.comboBoxMode.Size = new System.Drawing.Size(121, 21);
             this.comboBoxMode.TabIndex = 27;
+            this.comboBoxMode.SelectedIndexChanged += new System.EventHandler(this.comboBoxMode_SelectedIndexChanged);
             // 
             // buttonFindMode
             // 

@@ -806,6 +806,12 @@ namespace PerseusFirmwareTool
             }
         }
 
+        private void comboBoxMode_SelectedIndexChanged(object sender, EventArgs e)
+        {
+            //The mode the user chose (or the test found) is the device type the upload uses
+            this.devtype = (PerseusType)Enum.Parse(typeof(PerseusType), (string)this.comboBoxMode.SelectedItem);
+        }
+
         private void FindDeviceType()
         {
             this.devtype = DeterminePerseusType(this.comboBoxComPort.Text);
