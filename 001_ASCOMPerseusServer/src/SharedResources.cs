@@ -47,6 +47,8 @@ namespace ASCOM.PerseusServer
             FocuserHub = new Hub("FOCUSER");
             TelescopeHub = new Hub("TELESCOPE");
             PerseusHub = new Hub("PERSEUS");
+            RealTelescope = new Telescope(ProgIdTelescope);
+            RealFocuser = new Focuser(ProgIdFocuser);
         }
 
         /// <summary>

@@ -746,7 +746,7 @@ namespace ASCOM.PerseusServer
 
                             // PerseusMini does not poll PerseusServer in real time so we need to stall the calling application until movement has finished
 
-                            if (SharedResources.myPerseusController.myPerseus.PerseusType == PerseusTypes.PerseusGen2)
+                            if (SharedResources.myPerseusController.myPerseus.PerseusType == PerseusTypes.PerseusG2)
                             {
                                 // On the second-generation hub the client is held here until the
                                 // reported port matches the target. Each pass waits 100 ms and the
