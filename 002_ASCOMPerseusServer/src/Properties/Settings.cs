@@ -9,6 +9,19 @@ namespace ASCOM.PerseusServer.Properties
     {
         public static Settings Default { get; } = (Settings)Synchronized(new Settings());
 
+        /// <summary>
+        /// Mono's settings store writes a value still at its default as an empty one: each such
+        /// value is set to itself first, so that it is written as it reads.
+        /// </summary>
+        public override void Save()
+        {
+            foreach (SettingsPropertyValue value in PropertyValues)
+            {
+                if (value.UsingDefaultValue) value.PropertyValue = value.PropertyValue;
+            }
+            base.Save();
+        }
+
         [UserScopedSetting, DefaultSettingValue("Port 1")]
         public string Port1Name
         {
