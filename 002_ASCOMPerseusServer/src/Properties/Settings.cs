@@ -10,14 +10,14 @@ namespace ASCOM.PerseusServer.Properties
         public static Settings Default { get; } = (Settings)Synchronized(new Settings());
 
         /// <summary>
-        /// Mono's settings store writes a value still at its default as an empty one: each such
-        /// value is set to itself first, so that it is written as it reads.
+        /// Mono's settings store writes a value still at its default as an empty one: each value
+        /// is set to itself first, so that it is written as it reads.
         /// </summary>
         public override void Save()
         {
-            foreach (SettingsPropertyValue value in PropertyValues)
+            foreach (SettingsProperty property in Properties)
             {
-                if (value.UsingDefaultValue) value.PropertyValue = value.PropertyValue;
+                this[property.Name] = this[property.Name];
             }
             base.Save();
         }
