@@ -5,8 +5,10 @@ namespace Jalrobex.PerseusG3
 
     /// <summary>
     /// A device on the hub: its type letter and its index, e.g. "P" 1. Equal when both match.
+    /// A value type, so a null payload never binds to the DeviceIdentifier overload of
+    /// DeviceBase.TransactCommand.
     /// </summary>
-    internal sealed class DeviceIdentifier
+    internal struct DeviceIdentifier
     {
         internal DeviceIdentifier(string deviceType, int deviceIndex)
         {
@@ -14,14 +16,13 @@ namespace Jalrobex.PerseusG3
             this.DeviceIndex = deviceIndex;
         }
 
-        internal string DeviceType { get; private set; }
+        internal string DeviceType { get; }
 
-        internal int DeviceIndex { get; private set; }
+        internal int DeviceIndex { get; }
 
         public override bool Equals(object obj)
         {
-            var other = obj as DeviceIdentifier;
-            return other != null && other.DeviceType == this.DeviceType && other.DeviceIndex == this.DeviceIndex;
+            return obj is DeviceIdentifier && (DeviceIdentifier)obj == this;
         }
 
         public override int GetHashCode()
@@ -31,7 +32,7 @@ namespace Jalrobex.PerseusG3
 
         public static bool operator ==(DeviceIdentifier a, DeviceIdentifier b)
         {
-            return ReferenceEquals(a, null) ? ReferenceEquals(b, null) : a.Equals(b);
+            return a.DeviceType == b.DeviceType && a.DeviceIndex == b.DeviceIndex;
         }
 
         public static bool operator !=(DeviceIdentifier a, DeviceIdentifier b)
