@@ -465,7 +465,7 @@ namespace PerseusFirmwareTool
                         port.Write("<H123REBOOT>");
                         port.DiscardInBuffer();
                         port.DiscardOutBuffer();
-                        port.ReadExisting(); //Just to make sure the read buffer is empty
+                        if (port.BytesToRead > 0) port.ReadExisting(); //Just to make sure the read buffer is empty (Mono's ReadExisting waits when it is)
 
                     }
 
@@ -480,7 +480,7 @@ namespace PerseusFirmwareTool
                     }
 
                     EventLogger.LogMessage("Bootloader discarding " + port.BytesToRead + " bytes of junk before bootload", TraceLevel.Info);
-                    port.ReadExisting();
+                    if (port.BytesToRead > 0) port.ReadExisting();
                     port.DiscardInBuffer();
                     port.Close();
                 }
@@ -720,7 +720,7 @@ namespace PerseusFirmwareTool
 
                         port.DiscardInBuffer();
                         port.DiscardOutBuffer();
-                        port.ReadExisting(); //Just to make sure the read buffer is empty
+                        if (port.BytesToRead > 0) port.ReadExisting(); //Just to make sure the read buffer is empty (Mono's ReadExisting waits when it is)
 
                         DateTime start = DateTime.UtcNow;
                         port.Write("<R123RESETR>");
@@ -733,9 +733,9 @@ namespace PerseusFirmwareTool
                             }
                         }
 
-                        port.ReadExisting();
+                        if (port.BytesToRead > 0) port.ReadExisting();
                         port.DiscardInBuffer();
-                        port.ReadExisting();
+                        if (port.BytesToRead > 0) port.ReadExisting();
 
                         start = DateTime.UtcNow;
                         Thread.Sleep(2000);
@@ -750,9 +750,9 @@ namespace PerseusFirmwareTool
                             }
                         }
 
-                        port.ReadExisting();
+                        if (port.BytesToRead > 0) port.ReadExisting();
                         port.DiscardInBuffer();
-                        port.ReadExisting();
+                        if (port.BytesToRead > 0) port.ReadExisting();
 
                         port.Close();
                     }
