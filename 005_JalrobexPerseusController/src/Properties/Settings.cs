@@ -5,7 +5,7 @@ namespace Jalrobex.PerseusController.Properties
     /// <summary>
     /// The controller's user settings, kept per program in the user's folder.
     /// </summary>
-    internal sealed class Settings : ApplicationSettingsBase
+    internal sealed class Settings : UserSettings
     {
         public static Settings Default { get; } = (Settings)Synchronized(new Settings());
 
