@@ -25,11 +25,12 @@ namespace ASCOM.DriverAccess
         }
 
         /// <summary>
-        /// Looks in the loaded assemblies first, then in the .exe and .dll files beside this one.
+        /// Looks in the loaded assemblies first, then in the .exe and .dll files beside this one
+        /// (where it was loaded from, if it runs from a shadow copy).
         /// </summary>
         internal static Type FindDriver(string progId)
         {
-            var folder = Path.GetDirectoryName(typeof(Switch).Assembly.Location);
+            var folder = Path.GetDirectoryName(new Uri(typeof(Switch).Assembly.CodeBase).LocalPath);
             var files = Directory.GetFiles(folder, "*.exe").Concat(Directory.GetFiles(folder, "*.dll"));
             var type = AppDomain.CurrentDomain.GetAssemblies().SelectMany(TypesOf).FirstOrDefault(t => HasProgId(t, progId));
             foreach (var file in files)
