@@ -16,7 +16,7 @@ namespace SetupGUI
 
         public Port()
         {
-            telescopeLabel.ForeColor = focuserLabel.ForeColor = Color.White;
+            telescopeLabel.ForeColor = focuserLabel.ForeColor = Color.DarkGoldenrod;
             telescopeLabel.Font = focuserLabel.Font = new Font(FontFamily.GenericMonospace, 9F);
             telescopeLabel.Location = new Point(12, 12);
             telescopeLabel.Size = new Size(560, 100);

@@ -1,7 +1,7 @@
 using System;
 using System.Windows.Forms;
 using ASCOM.DriverAccess;
-using ASCOM.PerseusServer;
+using SharedResources = ASCOM.PerseusServer.SharedResources;
 
 namespace SetupGUI
 {
