@@ -16,9 +16,7 @@ namespace Jalrobex
         public bool GetLatestVersionInfo(string product, out Version ver, out string outStr)
         {
             ver = null;
-#pragma warning disable CS0618 // ConfigurationManager lies in System.Configuration.dll, which this library does not reference
-            string server = ConfigurationSettings.AppSettings["UpdateServer"];
-#pragma warning restore CS0618
+            string server = ConfigurationManager.AppSettings["UpdateServer"];
             if (string.IsNullOrEmpty(server))
             {
                 outStr = "No update server is set (appSettings key UpdateServer).";
