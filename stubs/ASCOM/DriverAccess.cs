@@ -10,7 +10,6 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.InteropServices;
-using System.Threading.Tasks;
 using ASCOM.DeviceInterface;
 
 namespace ASCOM.DriverAccess
@@ -79,7 +78,7 @@ namespace ASCOM.DriverAccess
 
     /// <summary>
     /// A simulated mount: starts parked with tracking off at RA 12 h, Dec 0; slewing needs it
-    /// unparked and tracking, and a slew arrives at its target (the async one a moment later).
+    /// unparked and tracking, and a slew arrives at its target at once (the async one too).
     /// </summary>
     public class Telescope : IDisposable
     {
@@ -118,8 +117,7 @@ namespace ASCOM.DriverAccess
 
         public void SlewToCoordinatesAsync(double rightAscension, double declination)
         {
-            Check();
-            Task.Delay(100).ContinueWith(t => SlewToCoordinates(rightAscension, declination));
+            SlewToCoordinates(rightAscension, declination);
         }
 
         public void Dispose() { }

@@ -41,6 +41,22 @@ namespace PerseusServer.Tests
             return client;
         }
 
+        /// <summary>
+        /// Sets every port's offsets and the last applied ones to zero, then the given port's.
+        /// </summary>
+        protected static void OnlyPortOffsets(Port port, int focuser, double ra, double dec)
+        {
+            foreach (var each in new[] { Controller.Port1, Controller.Port2, Controller.Port3, Controller.Port4 })
+            {
+                each.FocuserOffset = 0;
+                each.TelescopeOffset = new Port.TelescopeOffsets(0, 0);
+            }
+            port.FocuserOffset = focuser;
+            port.TelescopeOffset = new Port.TelescopeOffsets(ra, dec);
+            Controller.LastFocuserOffset = 0;
+            Controller.LastRAOffset = Controller.LastDecOffset = 0;
+        }
+
         protected static void WaitFor(Func<bool> condition)
         {
             for (int i = 0; i < 100 && !condition(); i++) Thread.Sleep(50);

@@ -159,14 +159,11 @@ namespace PerseusServer.Tests
             var focuser = new Focuser(SharedResources.ProgIdFocuser) { Connected = true };
             var telescope = new Telescope(SharedResources.ProgIdTelescope) { Connected = true };
             var perseus = Connect(G3);
+            // Offsets first, so that the move to port 1 leaves both devices where they are.
+            OnlyPortOffsets(Controller.Port3, -400, 0.25, 1.5);
             perseus.SetSwitchValue(0, 1);
             WaitFor(() => perseus.GetSwitchValue(0) == 1);
-            Controller.Port1.FocuserOffset = 0;
-            Controller.Port1.TelescopeOffset = new Port.TelescopeOffsets(0, 0);
-            Controller.Port3.FocuserOffset = -400;
-            Controller.Port3.TelescopeOffset = new Port.TelescopeOffsets(0.25, 1.5);
-            Controller.LastFocuserOffset = 0;
-            Controller.LastRAOffset = Controller.LastDecOffset = 0;
+            focuser.Move(20000);
             int position = focuser.Position;
             double ra = telescope.RightAscension, dec = telescope.Declination;
             try
