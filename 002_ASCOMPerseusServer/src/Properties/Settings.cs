@@ -5,22 +5,9 @@ namespace ASCOM.PerseusServer.Properties
     /// <summary>
     /// The server's user settings, kept per program in the user's folder.
     /// </summary>
-    internal sealed class Settings : ApplicationSettingsBase
+    internal sealed class Settings : Jalrobex.UserSettings
     {
         public static Settings Default { get; } = (Settings)Synchronized(new Settings());
-
-        /// <summary>
-        /// Mono's settings store writes a value still at its default as an empty one: each value
-        /// is set to itself first, so that it is written as it reads.
-        /// </summary>
-        public override void Save()
-        {
-            foreach (SettingsProperty property in Properties)
-            {
-                this[property.Name] = this[property.Name];
-            }
-            base.Save();
-        }
 
         [UserScopedSetting, DefaultSettingValue("Port 1")]
         public string Port1Name
