@@ -115,7 +115,7 @@ namespace ASCOM.PerseusServer
                 if (settingsProcesses == null || settingsProcesses.Length == 0)
                 {
                     var SettingsAppPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
-                    SettingsAppPath += "\\PerseusSettings.exe";
+                    SettingsAppPath = Path.Combine(SettingsAppPath, "PerseusSettings.exe");
                     Process SettingsProcess = new Process();
                     SettingsProcess.StartInfo.FileName = SettingsAppPath;
                     SettingsProcess.Start();
