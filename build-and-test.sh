@@ -21,4 +21,11 @@ cleanup() {
 }
 trap cleanup EXIT
 dotnet build Perseus.slnx || exit 1
-LD_PRELOAD="$PWD/stubs/device/ptyfix.so" dotnet test Perseus.slnx --no-build -m:1
+log=$(mktemp)
+LD_PRELOAD="$PWD/stubs/device/ptyfix.so" dotnet test Perseus.slnx --no-build -m:1 | tee "$log"
+status=${PIPESTATUS[0]}
+# One closing line for all test projects.
+sed -n 's/.*Failed: *\([0-9]*\), Passed: *\([0-9]*\), Skipped: *\([0-9]*\).*/\2 \1 \3/p' "$log" |
+  awk '{p+=$1; f+=$2; s+=$3} END {printf "%d passed, %d failed, %d skipped\n", p, f, s}'
+rm -f "$log"
+exit "$status"

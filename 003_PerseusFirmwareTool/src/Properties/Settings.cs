@@ -5,7 +5,7 @@ namespace PerseusFirmwareTool.Properties
     /// <summary>
     /// The firmware tool's user settings, kept per program in the user's folder.
     /// </summary>
-    internal sealed class Settings : ApplicationSettingsBase
+    internal sealed class Settings : Jalrobex.UserSettings
     {
         public static Settings Default { get; } = (Settings)Synchronized(new Settings());
 
