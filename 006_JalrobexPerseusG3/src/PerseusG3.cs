@@ -76,7 +76,16 @@ namespace Jalrobex.PerseusG3
                     if (value)
                     {
                         this.Perseus.ConnectClient(this.clientId);
-                        this.PerseusController.SayHello();
+                        try
+                        {
+                            this.PerseusController.SayHello();
+                        }
+                        catch
+                        {
+                            // A hub that does not answer leaves this client disconnected.
+                            this.Perseus.DisconnectClient(this.clientId);
+                            throw;
+                        }
                     }
                     else
                     {

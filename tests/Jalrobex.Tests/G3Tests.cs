@@ -164,6 +164,8 @@ namespace Jalrobex.Tests
                 try
                 {
                     Assert.Throws<CommunicationException>(() => perseus.Connected = true);
+                    Assert.False(perseus.Connected);
+                    Assert.Throws<CommunicationException>(() => perseus.Connected = true);
                 }
                 finally
                 {
