@@ -462,10 +462,10 @@ namespace PerseusFirmwareTool
                     }
                     else
                     {
-                        port.Write("<H123REBOOT>");
                         port.DiscardInBuffer();
                         port.DiscardOutBuffer();
                         if (port.BytesToRead > 0) port.ReadExisting(); //Just to make sure the read buffer is empty (Mono's ReadExisting waits when it is)
+                        port.Write("<H123REBOOT>"); //Written after the buffers are emptied: emptying the output buffer after it could drop the command
 
                     }
 
