@@ -99,9 +99,6 @@ namespace ASCOM.PerseusServer
             this.supportedActions.Add("GetConnectionString");
             this.supportedActions.Add("ForceDisconnect");
 
-            this.supportedActions.Add("IsHomed");
-            this.supportedActions.Add("Home");
-
             this.supportedActions.Add("LEDsOff");
             this.supportedActions.Add("LEDsOn");
 
@@ -391,23 +388,19 @@ namespace ASCOM.PerseusServer
 
         public void Dispose()
         {
-            // The logger and utilities are released only when no client is still connected. The
-            // empty catch lets RemoveClient below run even if that teardown fails.
-            if (!SharedResources.isAClientConnected(SharedResources.myPerseusHub))
+            // This instance's logger and utilities are released whether or not other clients are
+            // still connected. The empty catch lets RemoveClient below run even if that teardown fails.
+            try
             {
-                try
-                {
-                    EventLogger.LogInfo("Disposing of" + uniqueDriverID + " driver. Setting realDriverExists to false");
-                    tl.Enabled = false;
-                    tl.Dispose();
-                    tl = null;
-                    utilities.Dispose();
-                    utilities = null;
-                }
-                catch
-                {
-                }
-
+                EventLogger.LogInfo("Disposing of" + uniqueDriverID + " driver. Setting realDriverExists to false");
+                tl.Enabled = false;
+                tl.Dispose();
+                tl = null;
+                utilities.Dispose();
+                utilities = null;
+            }
+            catch
+            {
             }
 
             // The hub entry for this instance is always removed, whether or not anything was torn
@@ -588,9 +581,10 @@ namespace ASCOM.PerseusServer
 
         public void SetSwitchName(short id, string name)
         {
-            // Here the id is taken as a port number: 1 to 4 name the four ports, and anything else
-            // throws.
-            switch (id)
+            // As in GetSwitchName, the id must be 0 and the name given is that of the currently
+            // selected port.
+            Validate("SetSwitchName", id);
+            switch (Convert.ToInt16(GetSwitchValue(id)))
             {
 
                 case 1:
@@ -610,7 +604,7 @@ namespace ASCOM.PerseusServer
                     break;
 
                 default:
-                    throw new ASCOM.InvalidValueException(id + " is not in the range of 1-4");
+                    throw new ASCOM.InvalidValueException("SetSwitchName");
             }
 
         }
@@ -727,6 +721,7 @@ namespace ASCOM.PerseusServer
         public void SetSwitchValue(short id, double value)
         {
             Validate("SetSwitchValue", id, value);
+            CheckConnected("SetSwitchValue");
 
             tl.LogMessage("SetSwitchValue", string.Format("SetSwitchValue() " + id + " " + value));
 
@@ -734,8 +729,7 @@ namespace ASCOM.PerseusServer
             {
                 if (SharedResources.PerseusConnected)
                 {
-                    // Asking for the port already selected sends no command. When the device is
-                    // not connected the whole call does nothing and raises no error.
+                    // Asking for the port already selected sends no command.
                     if (Convert.ToInt32(value) != SharedResources.myPerseusController.CurrentPort.Number)
                     {
                         try

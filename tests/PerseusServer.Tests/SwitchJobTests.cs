@@ -39,8 +39,8 @@ namespace PerseusServer.Tests
         public void Job2_SelectsAPortAndReadsIt()
         {
             var perseus = Connect(G2);
-            perseus.SetSwitchName(3, "Spectrograph");
             perseus.SetSwitchValue(0, 3);
+            perseus.SetSwitchName(0, "Spectrograph");
             Assert.Equal(3, perseus.GetSwitchValue(0));
             Assert.Equal("Spectrograph", perseus.GetSwitchName(0));
             Assert.Equal("Perseus Port 3", perseus.GetSwitchDescription(0));
@@ -55,7 +55,7 @@ namespace PerseusServer.Tests
             Assert.Equal(new[] { 1.0, 4, 1 }, new[] { perseus.MinSwitchValue(0), perseus.MaxSwitchValue(0), perseus.SwitchStep(0) });
             Assert.Throws<InvalidValueException>(() => perseus.GetSwitchValue(1));
             Assert.Throws<InvalidValueException>(() => perseus.SetSwitchValue(0, 5));
-            Assert.Throws<InvalidValueException>(() => perseus.SetSwitchName(0, "none"));
+            Assert.Throws<InvalidValueException>(() => perseus.SetSwitchName(3, "none"));
         }
 
         [Fact]

@@ -42,8 +42,7 @@ namespace PerseusServer.Tests
         {
             var notConnected = NewClient();
             var refused = Record.Exception(() => notConnected.SetSwitchValue(id, value));
-            Assert.Equal(valid, refused == null);
-            if (!valid) Assert.IsType<InvalidValueException>(refused);
+            Assert.IsType(valid ? typeof(NotConnectedException) : typeof(InvalidValueException), refused);
         }
 
         [Fact]
