@@ -117,8 +117,7 @@ namespace Jalrobex.PerseusG2
             // reports of the form "...=n". Any other reply is ignored.
             if (message[0] == 'E')
             {
-                // The fourth character is compared with the integer 4, not with the character '4'.
-                if (message.Length > 3 && message[3] != 4)
+                if (message.Length > 3 && message[3] != '4')
                     IsHomed = false;
             }
             else if (message[0] == 'P')
@@ -130,10 +129,11 @@ namespace Jalrobex.PerseusG2
                 {
                     CurrentPort = Convert.ToInt32(message.Split('=')[1]);
                     if (NewPort != null) NewPort(CurrentPort, EventArgs.Empty);
-                    // The moving flag is cleared only when the reported port equals the target.
-                    if (ismoving && TargetPort == CurrentPort)
-                        ismoving = false;
                 }
+                // The moving flag is cleared by any report of the target port, also when the
+                // port did not change.
+                if (ismoving && TargetPort == CurrentPort)
+                    ismoving = false;
             }
         }
 
@@ -144,44 +144,62 @@ namespace Jalrobex.PerseusG2
             {
                 MessagePending = true;
                 ismoving = true;
-                var message = SendMessage(PerseusCommands.Home);
-                if (message != null)
+                try
                 {
-                    ParseMessage(message);
-                    TimeUntilNextUpdate = 50;
+                    var message = SendMessage(PerseusCommands.Home);
+                    if (message != null)
+                    {
+                        ParseMessage(message);
+                        TimeUntilNextUpdate = 50;
+                    }
                 }
-                MessagePending = false;
+                finally
+                {
+                    MessagePending = false;
+                }
             }
         }
 
         internal void GoToPort(int portNumber)
         {
             // MessagePending is set before sending so the poll timer stands aside until the reply
-            // is handled.
+            // is handled or has failed.
             MessagePending = true;
             ismoving = true;
             TargetPort = portNumber;
-            var message = SendMessage(PerseusCommands.GotoPort + portNumber);
-            if (message != null)
+            try
             {
-                ParseMessage(message);
-                TimeUntilNextUpdate = 50;
+                var message = SendMessage(PerseusCommands.GotoPort + portNumber);
+                if (message != null)
+                {
+                    ParseMessage(message);
+                    TimeUntilNextUpdate = 50;
+                }
             }
-            MessagePending = false;
+            finally
+            {
+                MessagePending = false;
+            }
         }
         internal void ToggleLED(bool on)
         {
             MessagePending = true;
-            // Toggling the LEDs also sets the moving flag, which is cleared only by reaching
-            // TargetPort.
+            // Toggling the LEDs also sets the moving flag, which the next report of TargetPort
+            // clears.
             ismoving = true;
-            var message = SendMessage(PerseusCommands.SetLEDOnOff + (on ? '1' : '0'));
-            if (message != null)
+            try
             {
-                ParseMessage(message);
-                TimeUntilNextUpdate = 50;
+                var message = SendMessage(PerseusCommands.SetLEDOnOff + (on ? '1' : '0'));
+                if (message != null)
+                {
+                    ParseMessage(message);
+                    TimeUntilNextUpdate = 50;
+                }
             }
-            MessagePending = false;
+            finally
+            {
+                MessagePending = false;
+            }
         }
 
         internal bool isMoving { get { return ismoving; } }
@@ -289,9 +307,16 @@ namespace Jalrobex.PerseusG2
                         {
                             Gen3Board = false;
                         }
-                        // If the firmware query throws, MessagePending stays true and polling
-                        // remains suspended.
-                        FWVersion = SendMessage(PerseusCommands.GetFirmwareVersion);
+                        // A failed firmware query closes the port again, as a failed handshake does.
+                        try
+                        {
+                            FWVersion = SendMessage(PerseusCommands.GetFirmwareVersion);
+                        }
+                        catch
+                        {
+                            this.SharedSerial.Close();
+                            throw new ASCOM.NotConnectedException("Error Connecting to Perseus, Check COM Port.");
+                        }
                         this.MessagePending = false;
                     }
                     else

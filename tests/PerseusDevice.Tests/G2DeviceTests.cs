@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Concurrent;
 using System.IO.Ports;
+using System.Threading;
 using Jalrobex.PerseusController;
 using Jalrobex.PerseusInterfaces;
 using Xunit;
@@ -54,9 +55,12 @@ namespace PerseusDevice.Tests
                 Assert.Equal(2, perseus.PortChangeStack.Peek());
                 Assert.Equal(2, perseus.CurrentPortNumber);
                 Assert.False(perseus.IsMoving);
+                perseus.GoToPort(2); // the port already selected
+                Assert.False(perseus.IsMoving);
 
                 perseus.LEDsOn(false);
                 perseus.LEDsOn(true);
+                Assert.True(SpinWait.SpinUntil(() => !perseus.IsMoving, 2000));
 
                 // Home is sent only to board 3, which the stand-in reports; homing ends at port 1.
                 perseus.Home();
@@ -70,6 +74,33 @@ namespace PerseusDevice.Tests
             finally
             {
                 try { controller.ConnectionString = savedConnection; } catch (PlatformNotSupportedException) { }
+            }
+        }
+
+        [Fact]
+        public void PollingGoesOnAfterAMoveThatGetsNoReply()
+        {
+            var perseus = new Jalrobex.PerseusG2.PerseusG2(G2Port);
+            perseus.Connected = true;
+            try
+            {
+                perseus.GoToPort(2);
+                using (var port = new SerialPort(G2Port, 19200))
+                {
+                    port.Open();
+                    port.WriteLine("RB0000"); // the device's bootloader answers no move
+                    Thread.Sleep(500);
+                    Assert.Throws<TimeoutException>(() => perseus.GoToPort(3));
+                    port.WriteLine("RUN");
+                    Thread.Sleep(200);
+                    port.WriteLine("RP0004"); // turned by hand
+                }
+
+                Assert.True(SpinWait.SpinUntil(() => perseus.CurrentPortNumber == 4, 8000));
+            }
+            finally
+            {
+                perseus.Connected = false;
             }
         }
 
