@@ -197,10 +197,10 @@ namespace Jalrobex.PerseusG3
             catch 
             {
                 // The counter is reset by any successful status read. Seven consecutive failures
-                // close the shared hub for every client.
+                // close this device's hub for every client.
                 if (++this.failurecounter > 6)
                 {
-                    HubConnectionManager.DisconnectAll();
+                    HubConnectionManager.DisconnectAll(this.hub);
                 }
 
                 EventLogger.LogError("Connection Failure on loading Status: " + this.failurecounter);

@@ -1,19 +1,23 @@
 using System;
 using System.Collections.Generic;
+using System.Runtime.CompilerServices;
 
 namespace Jalrobex.PerseusG3
 {
     /// <summary>
-    /// The hub and the client list are static, so every instance shares them, and a new instance
-    /// replaces the hub for all.
+    /// Each instance keeps its own hub and client list, so drivers on other connections do not
+    /// meet. The managers are found by their hub when that hub fails.
     /// </summary>
     internal class HubConnectionManager : IConnectionManager
     {
-        private static HubController hub;
+        private static readonly ConditionalWeakTable<HubController, HubConnectionManager> managers = new ConditionalWeakTable<HubController, HubConnectionManager>();
+
+        private readonly HubController hub;
 
         public HubConnectionManager(HubController hubextern)
         {
             hub = hubextern;
+            managers.Add(hub, this);
         } 
         
         public HubController HubController
@@ -102,12 +106,16 @@ namespace Jalrobex.PerseusG3
             }
         }
 
-        internal static void DisconnectAll()
+        internal static void DisconnectAll(HubController failedHub)
         {
-            // This is called after repeated status failures. It drops every client, so Connected
-            // then reports false for all of them.
-            clients.Clear();
-            hub.Close();
+            // This is called after repeated status failures. It drops every client of that hub, so
+            // Connected then reports false for all of them.
+            HubConnectionManager manager;
+            if (managers.TryGetValue(failedHub, out manager))
+            {
+                manager.clients.Clear();
+            }
+            failedHub.Close();
             
         }
 
@@ -126,6 +134,6 @@ namespace Jalrobex.PerseusG3
             get { return clients.Count; }
         }
 
-        private static List<Guid> clients = new List<Guid>();
+        private readonly List<Guid> clients = new List<Guid>();
     }
 }

@@ -306,14 +306,12 @@ namespace Jalrobex.PerseusG3
         /// <param name="PortNumber">new port number</param>
         private void PortSwitchDetected(int PortNumber)
         {
-            // LastPort has already been updated by the caller, so the CurrentPortNumber read below
-            // does not recurse. It does transact with the device again, and the port it returns
-            // can differ from PortNumber.
+            // The event carries the port that was pushed, as GoToPort's does.
             this.PortChangeStack.Push(PortNumber);
 
             if (PortChanged != null)
             {
-                PortChanged(this.CurrentPortNumber, EventArgs.Empty);
+                PortChanged(PortNumber, EventArgs.Empty);
             }
         }
     }

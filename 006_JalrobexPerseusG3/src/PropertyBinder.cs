@@ -33,9 +33,9 @@ namespace Jalrobex.PerseusG3
             foreach (PropertyInfo property in boundProperties)
             {
                 Type propertyType = property.PropertyType;
-                // Arrays implement IList too, so an array-typed property also takes the collection
-                // path.
-                if (typeof(IList).IsAssignableFrom(propertyType))
+                // Arrays implement IList too, but have no Add, so an array-typed property takes
+                // the single-key path.
+                if (typeof(IList).IsAssignableFrom(propertyType) && !propertyType.IsArray)
                 {
                     BindCollectionProperty(staticTypeObject, property, source);
                 }

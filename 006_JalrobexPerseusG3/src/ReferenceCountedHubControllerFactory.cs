@@ -43,8 +43,9 @@ namespace Jalrobex.PerseusG3
             lock (this.threadSafety)
             {
                 this.connectionString = connectionString;
-                // When no generator is given, IDs cycle up to int.MaxValue.
-                this.tidGenerator = tidGenerator ?? new CyclicalTransactionIdGenerator(int.MaxValue);
+                // When no generator is given, IDs cycle up to 99, the most a response header's two
+                // digits carry.
+                this.tidGenerator = tidGenerator ?? new CyclicalTransactionIdGenerator(99);
 
                 this.referenceCount = 0;
             }
@@ -69,10 +70,11 @@ namespace Jalrobex.PerseusG3
                 if (this.controller == null)
                 {
                     var channel = this.CreateCommunicationChannel(this.connectionString);
-                    this.controller = new HubController(channel, this.tidGenerator);
+                    var hubController = new HubController(channel, this.tidGenerator);
                     // The first caller opens the channel, and later callers share it without
-                    // reopening.
-                    this.controller.Open();
+                    // reopening. A channel that fails to open is not kept.
+                    hubController.Open();
+                    this.controller = hubController;
                     this.referenceCount = 1;
                 }
                 else

@@ -35,7 +35,7 @@ namespace Jalrobex.PerseusG3
         public void Open()
         {
             if (Port.IsOpen) {
-                Port.Close();
+                Close();
             }
 
             Port.PortName = endpoint.PortName;

@@ -86,8 +86,8 @@ namespace Jalrobex.PerseusG3
             try
             {
                 int receivedLength = state.rxSocket.EndReceive(asyncResult);
-                // A zero-length read raises no event, yet the finally block still starts another
-                // read while IsOpen is true.
+                // A zero-length read means the peer has closed the connection, so the channel
+                // closes and no other read starts.
                 if (receivedLength > 0)
                 {
                     // Each read of up to 1024 bytes is decoded and split separately, so text split
@@ -104,6 +104,10 @@ namespace Jalrobex.PerseusG3
                     state = new ReceiveStateObject();
                     state.rxSocket = Socket;
                 }
+                else
+                {
+                    Close();
+                }
             }
             catch (SocketException e)
             {
@@ -119,14 +123,15 @@ namespace Jalrobex.PerseusG3
             {
                 // Start the next read only while open with a socket. A SocketException from
                 // EndReceive is logged and reading goes on, but the disposed-socket path clears
-                // both values, so the loop stops.
+                // both values, so the loop stops. A Close on another thread can still take the
+                // socket away before the read starts; that ends the loop too.
                 if (IsOpen && Socket!=null)
                 {
                     try
                     {
                         BeginReceive();
                     }
-                    catch (SocketException e)
+                    catch (Exception e)
                     {
                         EventLogger.LogMessage("Socket exception when calling BeginReceive(), the socket may be dead." + "\n" + e, TraceLevel.Error);
                     }

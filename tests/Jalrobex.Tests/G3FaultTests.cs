@@ -1,7 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.IO.Ports;
+using System.Net;
+using System.Net.Sockets;
 using System.Reflection;
+using System.Threading;
 using Jalrobex.PerseusG3;
 using Jalrobex.PerseusInterfaces;
 using Xunit;
@@ -94,6 +97,7 @@ namespace Jalrobex.Tests
             [PerseusProtocolKeyName("Absent")] public string Absent { get; set; } = "kept";
             [PerseusProtocolKeyName("Third", 3), PerseusProtocolKeyName("First", 1), PerseusProtocolKeyName("Second", 2)]
             public List<int> Items { get; set; }
+            [PerseusProtocolKeyName("Raw")] public int[] Raw { get; set; }
         }
 
         [Fact]
@@ -101,7 +105,7 @@ namespace Jalrobex.Tests
         {
             var source = new Dictionary<string, string>
             {
-                { "On", "1" }, { "Off", "0" }, { "Count", "5" }, { "Bad", "five" }, { "Third", "30" }, { "First", "10" },
+                { "On", "1" }, { "Off", "0" }, { "Count", "5" }, { "Bad", "five" }, { "Third", "30" }, { "First", "10" }, { "Raw", "1" },
             };
 
             var record = source.BindProperties<Record>();
@@ -112,6 +116,25 @@ namespace Jalrobex.Tests
             Assert.Equal(7, record.Bad);
             Assert.Equal("kept", record.Absent);
             Assert.Equal(new[] { 10, 30 }, record.Items);
+            Assert.Null(record.Raw);
+        }
+
+        [Fact]
+        public void TcpChannelClosesWhenTheHubHangsUp()
+        {
+            var listener = new TcpListener(IPAddress.Parse("127.0.0.6"), TcpDeviceEndpoint.HubTcpPort);
+            listener.Start();
+            try
+            {
+                var channel = new TcpCommunicationChannel(new TcpDeviceEndpoint("127.0.0.6"));
+                channel.Open();
+                listener.AcceptSocket().Close();
+                Assert.True(SpinWait.SpinUntil(() => !channel.IsOpen, 2000));
+            }
+            finally
+            {
+                listener.Stop();
+            }
         }
 
         private sealed class LoopChannel : ICommunicationChannel

@@ -156,6 +156,26 @@ namespace Jalrobex.Tests
         }
 
         [Fact]
+        public void ADriverOnAnotherHubLeavesTheFirstAlone()
+        {
+            using (new FakeHub("127.0.0.4", Device))
+            {
+                var first = new PerseusG3.PerseusG3("127.0.0.4");
+                try
+                {
+                    first.Connected = true;
+                    var second = new PerseusG3.PerseusG3("127.0.0.5");
+                    Assert.False(second.Connected);
+                    Assert.Equal("3.2.1", first.FirmwareVersion);
+                }
+                finally
+                {
+                    first.Connected = false;
+                }
+            }
+        }
+
+        [Fact]
         public void ConnectingToAHubThatDoesNotAnswerFails()
         {
             using (new FakeHub("127.0.0.3", (device, verb, payload) => null))
