@@ -269,13 +269,17 @@ namespace PerseusFirmwareTool
                 if (CurrentFirmwareVersion.CompareTo(ver) >= 0)
                 {
                     if (MessageBox.Show("The firmware you have currently installed is already the latest version. Are you sure you want to continue?", "Warning", MessageBoxButtons.YesNo) == DialogResult.No)
+                    {
                         this.Close();
+                        return;
+                    }
                 }
             }
             catch (Exception ex)
             {
                 EventLogger.LogMessage("Firmware upgrade error: " + ex.ToString() + " " + ex.Message, TraceLevel.Error);
                 MessageBox.Show("Firmware Version Check Error: " + ex.Message);
+                return;
             }
             finally
             {
@@ -299,9 +303,12 @@ namespace PerseusFirmwareTool
                         var request = WebRequest.Create(this.hexFileSourcePath);
                         request.Method = "HEAD";
                         request.Credentials = CredentialCache.DefaultCredentials;
-                        if (((HttpWebResponse)request.GetResponse()).StatusCode != HttpStatusCode.OK)
+                        using (var response = (HttpWebResponse)request.GetResponse())
                         {
-                            throw new ApplicationException();
+                            if (response.StatusCode != HttpStatusCode.OK)
+                            {
+                                throw new ApplicationException();
+                            }
                         }
                     }
                     catch (Exception ex)
@@ -310,6 +317,7 @@ namespace PerseusFirmwareTool
                         MessageBox.Show("The auto-download file could not be found on the web server. Please contact Northwind Instruments technical support for the most recent hex file.",
                             "Download Not Found");
                         this.Close();
+                        return;
                     }
 
                     //Events that will be fired when the download begins and ends
@@ -341,6 +349,14 @@ namespace PerseusFirmwareTool
 
         private void webClient_DownloadFileCompleted(object sender, AsyncCompletedEventArgs e)
         {
+            if (e.Error != null || e.Cancelled)
+            {
+                this.fileIsDownloading = false;
+                DownloadingLBL.Text = "Download Failed!";
+                MessageBox.Show("Firmware Auto-Download Error: " + (e.Error != null ? e.Error.Message : "cancelled"));
+                return;
+            }
+
             HexFilePathTB.Text = "(temporary location)/" + this.hexFileName;
 
             HexFilePathTB.Font = new Font(this.Font, FontStyle.Italic); 
@@ -363,6 +379,7 @@ namespace PerseusFirmwareTool
             if (this.HexFilePathTB.Text.Length == 0)
             {
                 MessageBox.Show("You must select the path to the desired Hex file in order to perform upload.", "File Path Error");
+                uploadInProgress = false;
                 return;
             }
 
@@ -705,6 +722,8 @@ namespace PerseusFirmwareTool
         {
             if (MessageBox.Show("This will reset your device back to the factory defaults. Are you sure you wish to continue?", "Factory Reset", MessageBoxButtons.YesNo, MessageBoxIcon.Exclamation) == DialogResult.Yes)
             {
+                bool success = false;
+
                 try
                 {
                     this.UseWaitCursor = true;
@@ -756,12 +775,21 @@ namespace PerseusFirmwareTool
 
                         port.Close();
                     }
+
+                    success = true;
+                }
+                catch (Exception er)
+                {
+                    MessageBox.Show("An error occurred during the factory reset." + Environment.NewLine + "Error Message: " + er.Message, "Factory Reset Error");
                 }
                 finally
                 {
                     this.UseWaitCursor = false;
-                    MessageBox.Show("Reset complete.");
-                    this.Close();
+                    if (success)
+                    {
+                        MessageBox.Show("Reset complete.");
+                        this.Close();
+                    }
                 }
             }
         }

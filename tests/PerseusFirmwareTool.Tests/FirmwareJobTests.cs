@@ -48,12 +48,41 @@ namespace PerseusFirmwareTool.Tests
         }
 
         [Fact]
+        public async Task AutoDownloadStopsWhenTheUserSaysNo()
+        {
+            // The device already runs 3.2.1, the latest version; the form looks it up as it opens, and again
+            // for the download. The user answers No.
+            const string latest = "version=3.2.1\nfile=Perseus V3.2.1.hex\n";
+            var served = NewVersionCheckerTests.ServeOnce(latest);
+            var tool = Open();
+            await served;
+            served = NewVersionCheckerTests.ServeOnce(latest);
+            Click(tool, "AutoDownloadBtn");
+            await served;
+            var download = NewVersionCheckerTests.ServeOnce("");
+            Answer("Warning", DialogResult.No, 10);
+            WaitFor(() => tool.IsDisposed, 10);
+            Assert.False(download.Wait(2000));
+            new WebClient().DownloadString("http://127.0.0.7:18431/"); // ends the server that nothing asked
+        }
+
+        [Fact]
         public void FactoryResetLeavesTheSelectorOnPort1()
         {
             Ask("<P101GOPORT3>");
             Assert.Contains("Current Port = 3", Ask("<P102GETSTA>"));
 
             var tool = Open();
+            var ports = (ComboBox)Find(tool, "comboBoxComPort");
+
+            // On a port that is gone the reset says so, and the form stays open for another try.
+            tool.Invoke(new Action(() => ports.SelectedIndex = ports.Items.Add("/dev/ttyGONE")));
+            Click(tool, "FactoryReset");
+            Answer("Factory Reset", DialogResult.Yes, 10);
+            Answer("Factory Reset Error", DialogResult.OK, 10);
+            Assert.False(tool.IsDisposed);
+
+            tool.Invoke(new Action(() => ports.SelectedItem = G3Port));
             Click(tool, "FactoryReset");
             Answer("Factory Reset", DialogResult.Yes, 10);
             Answer("", DialogResult.OK, 20); // "Reset complete."

@@ -15,7 +15,7 @@ namespace PerseusFirmwareTool.Tests
     public class NewVersionCheckerTests
     {
         // Answers one HTTP request with the given body and hands back the request line.
-        static Task<string> ServeOnce(string body)
+        internal static Task<string> ServeOnce(string body)
         {
             var listener = new TcpListener(IPAddress.Parse("127.0.0.7"), 18431);
             listener.Start();
