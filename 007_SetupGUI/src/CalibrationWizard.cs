@@ -126,8 +126,9 @@ namespace SetupGUI
 
         private void LastPort_Click(object sender, EventArgs e)
         {
-            // Clicks are ignored while a move runs. The worker sets this flag on its own thread.
-            if (!PerseusIsMoving)
+            // Clicks are ignored while a move runs. The worker's own busy state is set before
+            // RunWorkerAsync returns, so a second quick click cannot start it twice.
+            if (!PerseusBackgroundWorker.IsBusy)
             {
                 lock (LockPerseusObject)
                 {
@@ -146,7 +147,7 @@ namespace SetupGUI
 
         private void NextPort_Click(object sender, EventArgs e)
         {
-            if (!PerseusIsMoving)
+            if (!PerseusBackgroundWorker.IsBusy)
             {
                 lock (LockPerseusObject)
                 {

@@ -35,7 +35,7 @@ namespace PerseusSettings.Tests
                 ui.Start();
                 WaitFor(() => wizard != null && wizard.IsHandleCreated && wizard.Visible);
 
-                Click(wizard, "NextPort");
+                Click(wizard, "NextPort", "NextPort"); // a quick second click is ignored while the selector moves
                 WaitFor(() => perseus.GetSwitchValue(0) == 2 && focuser.Position == position + 300 && telescope.Declination == dec - 1.25);
                 Assert.Equal(ra + 0.5, telescope.RightAscension, 9);
 
@@ -58,7 +58,7 @@ namespace PerseusSettings.Tests
             }
         }
 
-        static void Click(Form form, string button) =>
-            form.Invoke(new Action(() => ((Button)form.Controls.Find(button, true)[0]).PerformClick()));
+        static void Click(Form form, params string[] buttons) =>
+            form.Invoke(new Action(() => { foreach (var button in buttons) ((Button)form.Controls.Find(button, true)[0]).PerformClick(); }));
     }
 }
