@@ -58,6 +58,8 @@ namespace ASCOM.PerseusServer
         /// </summary>
         private static void SlewTelescope(double TargetRA, double TargetDec)
         {
+            // An offset that carries RA past 0 h or 24 h wraps around.
+            TargetRA = (TargetRA % 24 + 24) % 24;
             if (TargetRA > 24 || TargetRA < 0)
             {
                 throw new ArgumentException("Invalid Right Ascension, RA is defined between 0 and 24. The input value was: " + TargetRA);
@@ -178,9 +180,9 @@ namespace ASCOM.PerseusServer
 
                                 if (RealTelescope != null && RealTelescope.Connected)
                                 {
-                                    // RA and Dec are shifted by the offset difference. A result
-                                    // outside the RA or Dec range throws, and the catch below only
-                                    // logs it.
+                                    // RA and Dec are shifted by the offset difference. RA wraps
+                                    // around 24 h; a Dec outside its range throws, and the catch
+                                    // below only logs it.
                                     SlewTelescope(RealTelescope.RightAscension - myPerseusController.LastRAOffset + myPerseusController.Port1.TelescopeOffset.RAOffset, RealTelescope.Declination - myPerseusController.LastDecOffset + myPerseusController.Port1.TelescopeOffset.DecOffset);
                                     myPerseusController.LastRAOffset = myPerseusController.Port1.TelescopeOffset.RAOffset;
                                     myPerseusController.LastDecOffset = myPerseusController.Port1.TelescopeOffset.DecOffset;
@@ -400,13 +402,13 @@ namespace ASCOM.PerseusServer
             {
                 // The driver choice is stored in the ASCOM Profile under this server's telescope
                 // ID. The fourth argument is the default used when the key is absent.
-                var driverProfile = new Profile(true) { DeviceType = "Telescope" };
-                return driverProfile.GetValue(AADS_TELE_ID, TELE_ID_KEY, string.Empty, "ScopeSim.Telescope");
+                using (var driverProfile = new Profile(true) { DeviceType = "Telescope" })
+                    return driverProfile.GetValue(AADS_TELE_ID, TELE_ID_KEY, string.Empty, "ScopeSim.Telescope");
             }
             set
             {
-                var driverProfile = new Profile(true) { DeviceType = "Telescope" };
-                driverProfile.WriteValue(AADS_TELE_ID, TELE_ID_KEY, value);
+                using (var driverProfile = new Profile(true) { DeviceType = "Telescope" })
+                    driverProfile.WriteValue(AADS_TELE_ID, TELE_ID_KEY, value);
             }
         }
 
@@ -420,13 +422,13 @@ namespace ASCOM.PerseusServer
             {
                 // Same as the telescope setting, but stored under the focuser ID with the focuser
                 // simulator as the default.
-                var driverProfile = new Profile(true) { DeviceType = "Focuser" };
-                return driverProfile.GetValue(AADS_FOC_ID, FOC_ID_KEY, string.Empty, "ASCOM.Simulator.Focuser");
+                using (var driverProfile = new Profile(true) { DeviceType = "Focuser" })
+                    return driverProfile.GetValue(AADS_FOC_ID, FOC_ID_KEY, string.Empty, "ASCOM.Simulator.Focuser");
             }
             set
             {
-                var driverProfile = new Profile(true) { DeviceType = "Focuser" };
-                driverProfile.WriteValue(AADS_FOC_ID, FOC_ID_KEY, value);
+                using (var driverProfile = new Profile(true) { DeviceType = "Focuser" })
+                    driverProfile.WriteValue(AADS_FOC_ID, FOC_ID_KEY, value);
             }
         }
 

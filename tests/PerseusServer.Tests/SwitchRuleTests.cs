@@ -73,18 +73,18 @@ namespace PerseusServer.Tests
             var telescope = new Telescope(SharedResources.ProgIdTelescope) { Connected = true };
             var perseus = Connect(G3);
             // Offsets first, so that the move to port 1 leaves both devices where they are.
-            OnlyPortOffsets(Controller.Port4, 5000, 30, 0);
+            OnlyPortOffsets(Controller.Port4, 5000, 0, 200);
             perseus.SetSwitchValue(0, 1);
             WaitFor(() => perseus.GetSwitchValue(0) == 1);
-            double ra = telescope.RightAscension;
+            double dec = telescope.Declination;
             try
             {
                 focuser.Move(focuser.MaxStep - 1000);
                 perseus.SetSwitchValue(0, 4);
                 WaitFor(() => focuser.Position == focuser.MaxStep);
                 Thread.Sleep(300);
-                Assert.Equal(ra, telescope.RightAscension);
-                Assert.Equal(0, Controller.LastRAOffset);
+                Assert.Equal(dec, telescope.Declination);
+                Assert.Equal(0, Controller.LastDecOffset);
                 Assert.Equal(5000, Controller.LastFocuserOffset);
 
                 focuser.Move(1000);
