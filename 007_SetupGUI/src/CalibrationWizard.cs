@@ -26,7 +26,6 @@ namespace SetupGUI
         /// </summary>
         double TelescopeRAZeroPoint, TelescopeDecZeroPoint;
         int FocuserZeroPoint;
-        bool PerseusIsMoving = false;
         private object LockPerseusObject = new object();
         public CalibrationWizard()
         {
@@ -220,7 +219,6 @@ namespace SetupGUI
 
         private void PerseusBackgroundWorker_DoWork(object sender, DoWorkEventArgs e)
         {
-            PerseusIsMoving = true;
             // Values other than 1 to 4 send no move.
             switch (Convert.ToInt32(e.Argument))
             {
@@ -229,7 +227,7 @@ namespace SetupGUI
                 case 3:
                 case 4:
                     {
-                        // Connection errors are caught, so the flag below is always cleared.
+                        // A failed move is shown in a message box.
                         if (myPerseus != null && myPerseus.Connected)
                         {
                             try
@@ -244,7 +242,6 @@ namespace SetupGUI
                         break;
                     }
             }
-            PerseusIsMoving = false;
         }
 
         /// <summary>
